@@ -1,8 +1,10 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Threading;
+using Calendar.Console;
 using Xunit;
 
 namespace Calendar.Tests
@@ -31,6 +33,16 @@ namespace Calendar.Tests
 			string home = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
 			Directory.CreateDirectory(Path.Combine(home, ".mono/registry/CurrentUser/control panel/desktop"));
 			return home;
+		}
+
+		// The program's calendar folder, moved from the tests' own HOME into the given one.
+		public static string CalendarFolder(string home)
+		{
+			string own = (string)typeof(SettingsWrapper).Assembly.GetType("Calendar.Console.MainClass")
+				.GetField("CalendarFolder", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			string folder = Path.Combine(home, Path.GetFileName(Path.GetDirectoryName(own))) + Path.DirectorySeparatorChar;
+			Directory.CreateDirectory(folder);
+			return folder;
 		}
 
 		public Process Start(string exe, string arguments, string home, string lang)

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Xml.Linq;
 using Calendar.Console;
 using Xunit;
@@ -24,19 +23,9 @@ namespace Calendar.Tests
 			m_apps = apps;
 		}
 
-		// The program's calendar folder, moved from the tests' own HOME into the given one.
-		private static string CalendarFolder(string home)
-		{
-			string own = (string)typeof(SettingsWrapper).Assembly.GetType("Calendar.Console.MainClass")
-				.GetField("CalendarFolder", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-			string folder = Path.Combine(home, Path.GetFileName(Path.GetDirectoryName(own))) + Path.DirectorySeparatorChar;
-			Directory.CreateDirectory(folder);
-			return folder;
-		}
-
 		private static void Store(string home, string key, object value)
 		{
-			SettingsWrapper settings = new SettingsWrapper(CalendarFolder(home));
+			SettingsWrapper settings = new SettingsWrapper(Apps.CalendarFolder(home));
 			settings.Values[key] = value;
 			settings.Save();
 		}
@@ -93,7 +82,7 @@ namespace Calendar.Tests
 			string home = Apps.NewHome();
 			if (storedLang != null) Store(home, "lang", storedLang);
 			Run(home, lang, new List<string>());
-			string folder = CalendarFolder(home);
+			string folder = Apps.CalendarFolder(home);
 
 			Assert.Equal(File.ReadAllBytes(folder + "calendar_wide.png"), File.ReadAllBytes(folder + "calendar_wide2.png"));
 			Assert.Equal(File.ReadAllBytes(folder + "calendar_small.png"), File.ReadAllBytes(folder + "calendar_small2.png"));
@@ -142,7 +131,7 @@ namespace Calendar.Tests
 
 			Assert.StartsWith("SystemParametersInfo 20 ", Run(home, "en_US.UTF-8", notifications));
 			Assert.Equal(new[] { "Calendar.Notification.exe " + (DateTime.Now.Month - 1) }, notifications);
-			Assert.Equal(DateTime.Now.Month, new SettingsWrapper(CalendarFolder(home)).Values["last_month"]);
+			Assert.Equal(DateTime.Now.Month, new SettingsWrapper(Apps.CalendarFolder(home)).Values["last_month"]);
 		}
 	}
 }

@@ -9,17 +9,10 @@ namespace Calendar.Tests
 {
 	public class SettingsTests
 	{
-		private static string NewFolder()
-		{
-			string folder = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName()) + Path.DirectorySeparatorChar;
-			Directory.CreateDirectory(folder);
-			return folder;
-		}
-
 		[Fact]
 		public void WhatMainStoresIsReadByTheNextRun()
 		{
-			string folder = NewFolder();
+			string folder = Apps.CalendarFolder(Apps.NewHome());
 			SettingsWrapper settings = new SettingsWrapper(folder);
 			settings.Values["last_date"] = "2026_12_13_en-us_100";
 			settings.Values["last_month"] = 12;
@@ -33,7 +26,7 @@ namespace Calendar.Tests
 		[Fact]
 		public void ADisallowedTypeStopsTheRead()
 		{
-			string folder = NewFolder();
+			string folder = Apps.CalendarFolder(Apps.NewHome());
 			using (Stream stream = File.Create(folder + "calendar.bin"))
 			{
 				new BinaryFormatter().Serialize(stream, new Dictionary<string, object> { { "lang", new List<int>() } });
