@@ -40,9 +40,8 @@ namespace Calendar.Console
 
 		public void Save()
 		{
-			// OpenOrCreate does not truncate, so if the new data is shorter than the old, stale
-			// bytes stay at the end of the file.
-			using (Stream stream = File.Open(m_targetDirectory + SettingsFile, FileMode.OpenOrCreate, FileAccess.ReadWrite))
+			// Create truncates, so no stale bytes of longer old data stay at the end of the file.
+			using (Stream stream = File.Open(m_targetDirectory + SettingsFile, FileMode.Create, FileAccess.ReadWrite))
 			{
 				IFormatter formatter = new BinaryFormatter();
 				formatter.Serialize(stream, m_values);

@@ -30,11 +30,13 @@ namespace Calendar.Console
 		public static void Set(string file)
 		{
 			// Throws NullReferenceException if the key cannot be opened.
-			RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Control Panel\Desktop", true);
-			// Registry style values are read by the shell when the wallpaper change is broadcast
-			// below.
-			key.SetValue(@"WallpaperStyle", "10");
-			key.SetValue(@"TileWallpaper", "0");
+			using (RegistryKey key = Registry.CurrentUser.OpenSubKey(@"Control Panel\Desktop", true))
+			{
+				// Registry style values are read by the shell when the wallpaper change is broadcast
+				// below.
+				key.SetValue(@"WallpaperStyle", "10");
+				key.SetValue(@"TileWallpaper", "0");
+			}
 
 			// Both flags save the change to the user profile and notify running windows.
 			SystemParametersInfo(SPI_SETDESKWALLPAPER, 0, file, SPIF_UPDATEINIFILE | SPIF_SENDWININICHANGE);
