@@ -64,10 +64,8 @@ namespace Calendar.Tests
 
 		private static int[] Pixels(string file)
 		{
-			using (Bitmap image = new Bitmap(file))
-			{
-				return Enumerable.Range(0, image.Width * image.Height).Select(i => image.GetPixel(i % image.Width, i / image.Width).ToArgb()).ToArray();
-			}
+			int width, height;
+			return ImageHelper.GetImagePixels(file, out width, out height);
 		}
 
 		[Theory]
