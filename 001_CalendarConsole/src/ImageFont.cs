@@ -9,19 +9,19 @@ namespace Calendar.Console
 		private readonly int m_spaceWidth;
 		private readonly int m_spacing;
 
-		public ImageFont(string folder, string preffix, int spaceWidth, int spacing, char[] symbols)
+		public ImageFont(string folder, string prefix, int spaceWidth, int spacing, char[] symbols)
 		{
 			m_spaceWidth = spaceWidth;
 			m_spacing = spacing;
 
 			for (int i = 0; i < symbols.Length; ++i)
 			{
-				string file = folder + "/" + preffix + symbols[i] + ".png";
+				string file = folder + "/" + prefix + symbols[i] + ".png";
 				m_images[symbols[i]] = new BufferImage(file);
 			}
 		}
 
-		public ImageFont(string folder, string preffix, int spaceWidth, int spacing, short[] indexes)
+		public ImageFont(string folder, string prefix, int spaceWidth, int spacing, short[] indexes)
 		{
 			m_spaceWidth = spaceWidth;
 			m_spacing = spacing;
@@ -30,7 +30,7 @@ namespace Calendar.Console
 			{
 				// Numeric glyphs are keyed by the number cast to char, so lookups must cast the
 				// same way.
-				string file = folder + "/" + preffix + indexes[i] + ".png";
+				string file = folder + "/" + prefix + indexes[i] + ".png";
 				m_images[(char)indexes[i]] = new BufferImage(file);
 			}
 		}

@@ -28,7 +28,7 @@ namespace Calendar.Console
 					// The binder limits which types the stored file may deserialize into.
 					formatter.Binder = new SettingsBinder();
 					Dictionary<string, object> map = (Dictionary<string, object>)formatter.Deserialize(stream);
-					foreach (KeyValuePair<string, object> var in map) m_values[var.Key] = var.Value;
+					foreach (KeyValuePair<string, object> pair in map) m_values[pair.Key] = pair.Value;
 				}
 			}
 		}
