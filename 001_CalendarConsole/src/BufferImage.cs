@@ -121,7 +121,7 @@ namespace Calendar.Console
 
 					// At the right or bottom edge the neighbour is clamped to the same pixel so
 					// reads stay in bounds.
-					if (x2 >= this.m_width) { x2 = xFloor; };
+					if (x2 >= this.m_width) { x2 = xFloor; }
 					if (y2 >= this.m_height) { y2 = yFloor; }
 
 					pix = m_data[yFloor * m_width + xFloor];

@@ -1,5 +1,4 @@
 using System;
-using System.Drawing.Imaging;
 using System.IO;
 using System.Globalization;
 using System.Reflection;
@@ -111,7 +110,7 @@ namespace Calendar.Console
 			imgLogo.BlitTo(imgOut, 0, 0, imgLogo.Width, imgLogo.Height, imgOut.Width - imgLogo.Width - offsetFromLeft, imgOut.Height - imgLogo.Height - offsetFromLeft, 128);
 
 			fontBig.WriteString(imgOut, offsetFromLeft, headerHeight, bigWidth, bigHeight, now.Day.ToString(), 0xff);
-			fontDayWeek.WriteImage(imgOut, offsetFromLeft, headerHeight + bigHeight, bigWidth, lineHeight, (short)(int)now.DayOfWeek, 0xff);
+			fontDayWeek.WriteImage(imgOut, offsetFromLeft, headerHeight + bigHeight, bigWidth, lineHeight, (short)now.DayOfWeek, 0xff);
 
 			int monthWidth = fontMonth.GetImageWidth((short)now.Month);
 			// Centres the month name plus year, with one margin between them, inside the left
@@ -212,7 +211,7 @@ namespace Calendar.Console
 
 			if (string.IsNullOrEmpty(lang) || Array.IndexOf(s_languages, lang) == -1)
 			{
-				lang = System.Globalization.CultureInfo.InstalledUICulture.TwoLetterISOLanguageName;
+				lang = CultureInfo.InstalledUICulture.TwoLetterISOLanguageName;
 				switch (lang)
 				{
 					case "en": lang = "en-us"; break;
@@ -237,7 +236,7 @@ namespace Calendar.Console
 
 			settings.Values["last_date"] = curDate;
 			
-			object lastmonth = -1;
+			object lastmonth;
 			// No notification is sent on the first run, when last_month has never been stored; the
 			// value passed is the previous month, so January passes 0.
 			if (settings.Values.TryGetValue("last_month", out lastmonth))

@@ -25,8 +25,7 @@ namespace Calendar.Notification
 			if(month == -1) 
 				month = DateTime.Now.Month - 1;
 
-			CultureInfo cultureInfo = CultureInfo.InstalledUICulture;
-			string lang = cultureInfo.TwoLetterISOLanguageName;
+			string lang = CultureInfo.InstalledUICulture.TwoLetterISOLanguageName;
 
 			switch (lang)
 			{
